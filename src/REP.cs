@@ -1589,6 +1589,7 @@ namespace RepGalrenix
 
                 // The PIS comes from the "PIS" column of the table that LerEmpregados builds.
                 // Every employee costs at least one more round trip.
+                Quantidade = 0;
                 foreach (DataRow Linha in dtEmpregados.Rows)
                 {
                     IterationQuantity = 0;
@@ -1601,6 +1602,7 @@ namespace RepGalrenix
                     // null.
                     for (byte i = 0; i < IterationQuantity; i++)
                     { Instancia_Biometrias.GravarRegistro(PIS, abByte[i]); }
+                    Quantidade += IterationQuantity;
                 }
 
 
