@@ -137,7 +137,7 @@ namespace RepGalrenix
             {
                 if (Pacote.Length < 13 || Pacote[0] != DLE || Pacote[1] != SOH) { return; }
                 int Tamanho = BitConverter.ToUInt16(Pacote, 7);
-                if (Tamanho == 0 || Tamanho + 12 != Pacote.Length || Pacote[Tamanho + 9] != DLE || Pacote[Tamanho + 10] != ETX || Pacote[Tamanho + 11] != Bcc(Pacote)) { return; }
+                if (Tamanho + 12 != Pacote.Length || Pacote[Tamanho + 9] != DLE || Pacote[Tamanho + 10] != ETX || Pacote[Tamanho + 11] != Bcc(Pacote)) { return; }
 
                 byte[] Dados = Parte(Pacote, 9, Tamanho);
                 byte[] Carga = new byte[0];
