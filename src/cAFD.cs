@@ -228,9 +228,10 @@ namespace RepGalrenix
                         _lista.Append(_separadorCampo);
                         _lista.Append(Registro.Substring(45, 1).Trim());
                         break;
-                    // Any other TipoReg is ignored and not counted. This also keeps _qtdTipo from
-                    // being indexed beyond 9.
+                    // Any other TipoReg is ignored and not counted, and the separator added above is
+                    // taken back. This also keeps _qtdTipo from being indexed beyond 9.
                     default:
+                        _lista.Length -= (_lista.Length > 0 ? _separadorRegistro.Length : 0);
                         return true;
                 }
                 // The count is bumped only after the record was written in full.

@@ -132,6 +132,8 @@ namespace RepGalrenix
         {
             try
             {
+                // The header "2" from Abrir gets no row: the column names stand for it.
+                if (Registro == "2") { return true; }
                 // Registro needs at least four ';'-separated fields, or the index exception
                 // propagates. Any extra fields are ignored.
                 string[] campos = Registro.Split(';');

@@ -13,7 +13,7 @@ namespace RepGalrenix
         this.AdicionarCabecalho = AdicionarCabecalho;
 
         // The header record goes through the subclass's GravarRegistro, so it becomes the first
-        // line, row or list entry of whichever output is in use.
+        // line or list entry of the output in use; a table takes no row for it.
         if (this.AdicionarCabecalho) { this.GravarRegistro("3"); } //Configuração separada por ponto e virgula
       }
       catch { throw; }

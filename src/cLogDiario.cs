@@ -54,17 +54,19 @@ namespace RepGalrenix
 
     private void GravarEmArquivo(string Registro)
     {
+        StreamWriter arquivo = null;
         try
         {
           // Each entry opens, appends to and closes the file, so nothing stays open between calls.
           // Code page 28591 is ISO-8859-1.
-          StreamWriter arquivo = new StreamWriter(_nomeArquivo, true, Encoding.GetEncoding(28591));
+          arquivo = new StreamWriter(_nomeArquivo, true, Encoding.GetEncoding(28591));
           arquivo.WriteLine(Registro);
           arquivo.Close();
         }
         catch (Exception)
         { 
             //sem outro jeito de gerar log de erro
+            if (arquivo != null) { try { arquivo.Close(); } catch (Exception) { } }
         }
     }
   }

@@ -22,6 +22,8 @@ namespace RepGalrenix
     {
       try
       {
+        // The header "3" from Abrir gets no row: the column names stand for it.
+        if (Registro == "3") { return true; }
         // The record needs at least one ';'; otherwise registro[1] throws. Fields after the second
         // are dropped.
         string[] registro = Registro.Split(new char[] { ';' });

@@ -130,6 +130,7 @@ namespace RepGalrenix
             if (TimeOut <= 0) { TimeOut = _timeoutIntervalo; }
             if (Repeticoes <= 0) { Repeticoes = _timeoutQtdTentativas; }
 
+            UdpClient Conexao = null;
             try
             {
                 bool RespOK = false;  
@@ -138,7 +139,7 @@ namespace RepGalrenix
                 IPAddress ipEnviar = IPAddress.Parse(IP);
                 IPEndPoint endPontoDestino = new IPEndPoint(ipEnviar, Porta);
 
-                UdpClient Conexao = new UdpClient();
+                Conexao = new UdpClient();
                 Conexao.Connect(endPontoDestino);
                 
           
@@ -182,7 +183,7 @@ namespace RepGalrenix
 
                 Conexao.Close();
             }
-            catch (Exception) { throw; }
+            catch (Exception) { if (Conexao != null) { Conexao.Close(); } throw; }
         }
 
         /// Desempacota dados
