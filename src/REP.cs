@@ -30,8 +30,8 @@ namespace RepGalrenix
         #region DECLARAÇÕES PRIVADAS
         cFuncoes _funcoes = new cFuncoes();
 
-        private const byte ConfigCabecalho = 220;
-        private const byte ConfigVersaoRevisao = 114;
+        private const byte ConfigCabecalho = Defines.GET_CABECALHO;
+        private const byte ConfigVersaoRevisao = Defines.GET_VERSAO;
         #endregion
 
         #region ENUMERACOES
@@ -147,7 +147,7 @@ namespace RepGalrenix
             try
             {
 
-                if ((byte)TipoDoc != 1 && (byte)TipoDoc != 2) { throw new Exception(string.Format("O campo 'TipoDoc' informado [{0}] não é válido!", ((byte)TipoDoc))); }
+                if ((byte)TipoDoc != Defines.TIPO_DOC_CNPJ && (byte)TipoDoc != Defines.TIPO_DOC_CPF) { throw new Exception(string.Format("O campo 'TipoDoc' informado [{0}] não é válido!", ((byte)TipoDoc))); }
                 // TirarCaracteresEstranhos is applied before parsing, so formatted document
                 // numbers are accepted. A result that cannot be parsed counts as 0 and is
                 // rejected.
@@ -161,7 +161,7 @@ namespace RepGalrenix
                 // 265 bytes = command (1) + TipoDoc (1) + document as 14 BCD digits (7) + CEI as
                 // 12 BCD digits (6) + company name (150) + location (100).
                 bytes = new byte[265];
-                bytes[0] = 51;
+                bytes[0] = Defines.SEND_ALT_EMPREGADOR;
                 bytes[1] = (byte)TipoDoc;
                 bytes2 = new byte[1];
                 _funcoes.ConverterInt64ParaBCD(doc, ref bytes2, 14);
@@ -195,7 +195,7 @@ namespace RepGalrenix
                 // 80 bytes = command (1) + PIS as 12 BCD digits (6) + name (52) + badge (20) +
                 // biometric flag (1).
                 bytes = new byte[80];
-                bytes[0] = 52;
+                bytes[0] = Defines.SEND_ALT_EMPREGADO;
                 bytes2 = new byte[1];
                 _funcoes.ConverterInt64ParaBCD(pis, ref bytes2, 12);
                 Array.Copy(bytes2, 0, bytes, 1, 6);
@@ -226,7 +226,7 @@ namespace RepGalrenix
                 // The request is the command byte followed by the 6-byte BCD PIS. The same layout
                 // is used for removing an employee's templates.
                 bytes = new byte[7];
-                bytes[0] = 53;
+                bytes[0] = Defines.SEND_EXC_EMPREGADO;
                 bytes2 = new byte[1];
                 _funcoes.ConverterInt64ParaBCD(pis, ref bytes2, 12);
                 Array.Copy(bytes2, 0, bytes, 1, 6);
@@ -358,7 +358,7 @@ namespace RepGalrenix
             try
             {
                 byte[] bytes = new byte[21];
-                bytes[0] = 153;
+                bytes[0] = Defines.GET_EMPREGADO_PELO_CRACHA;
                 _funcoes.CopiarStringParaByteArray(Cracha, 20, bytes, 1);
 
 
@@ -408,7 +408,7 @@ namespace RepGalrenix
 
 
                 bytes = new byte[7];
-                bytes[0] = 55;
+                bytes[0] = Defines.SEND_EXC_BIO_EMPREGADO;
                 bytes2 = new byte[1];
                 _funcoes.ConverterInt64ParaBCD(pis, ref bytes2, 12);
                 Array.Copy(bytes2, 0, bytes, 1, 6);
@@ -440,7 +440,7 @@ namespace RepGalrenix
             try
             {
                 byte[] bytes = new byte[1];
-                bytes[0] = 56;
+                bytes[0] = Defines.SEND_EXC_TODAS_BIO;
                 string retorno = "";
                 return EnviarDadosSYNC(IP, Porta, Senha, bytes, ref retorno, eSentidoDados.Enviando);
             }
@@ -685,7 +685,7 @@ namespace RepGalrenix
                 // BitConverter, and then year (2 bytes), month and day for the start date and
                 // again for the end date.
                 byte[] bytes = new byte[13];
-                bytes[0] = 151;
+                bytes[0] = Defines.GET_AFD;
                 Array.Copy(BitConverter.GetBytes(NSR), 0, bytes, 1, 4);
                 bytes[5] = BitConverter.GetBytes(InicialAno)[0];
                 bytes[6] = BitConverter.GetBytes(InicialAno)[1];
@@ -778,7 +778,7 @@ namespace RepGalrenix
                 // and time as ddMMyyyyHHmm, and type 5 adds 1 + 12 + 52 characters.
                 switch (Tipo)
                 {
-                    case 2:
+                    case Defines.TIPO_ALT_EMPREGADOR:
                         byte Incrementer = Pacote[13];
                         Int64 PIS = 0; _funcoes.ConverterBCDParaInt64(Pacote, 14, 7, ref PIS);
                         Int64 Documento = BitConverter.ToInt64(Pacote, 21); _funcoes.ConverterBCDParaInt64(Pacote, 21, 6, ref Documento);
@@ -790,11 +790,11 @@ namespace RepGalrenix
                         sb.Append(nEmpregador.PadRight(150, ' '));
                         sb.Append(Local.PadRight(100, ' '));
                         break;
-                    case 3:
+                    case Defines.TIPO_MARCACAO_PONTO:
                         long PIS2 = 0; _funcoes.ConverterBCDParaInt64(Pacote, 13, 6, ref PIS2);
                         sb.Append(PIS2.ToString().PadLeft(12, '0'));
                         break;
-                    case 4:
+                    case Defines.TIPO_AJUSTE_DATA_HORA:
                         Int16 AnoBefore = BitConverter.ToInt16(Pacote, 13);
                         byte MesBefore = Pacote[15];
                         byte DiaBefore = Pacote[16];
@@ -806,7 +806,7 @@ namespace RepGalrenix
                         sb.Append(HoraBefore.ToString().PadLeft(2, '0'));
                         sb.Append(MinutoBefore.ToString().PadLeft(2, '0'));
                         break;
-                    case 5:
+                    case Defines.TIPO_ALT_EMPREGADO:
                         char separator = (char)Pacote[13];
                         long newValue = 0;
                         _funcoes.ConverterBCDParaInt64(Pacote, 14, 6, ref newValue);
@@ -845,7 +845,7 @@ namespace RepGalrenix
 
 
                 byte[] bytes = new byte[5];
-                bytes[0] = 152;
+                bytes[0] = Defines.GET_EMPREGADO;
                 Array.Copy(BitConverter.GetBytes(NSR), 0, bytes, 1, 4);
 
 
@@ -921,7 +921,7 @@ namespace RepGalrenix
             {
                 // With command 153, status 254 is let through by TratarRespostaDeStatus. It means
                 // no employee has that badge, and Valor stays empty, so the caller gets PIS "".
-                if (Pacote[1] == 254) { return true; }
+                if (Pacote[1] == Defines.RET_NAO_OK) { return true; }
 
                 long PIS = 0;
                 _funcoes.ConverterBCDParaInt64(Pacote, 2, 6, ref PIS);
@@ -1094,7 +1094,7 @@ namespace RepGalrenix
             {
                 // Code 105 is refused only when the running assembly is named REPGALRENIX. Any other
                 // assembly name may still read it.
-                if (Parametro == 105 && Assembly.GetExecutingAssembly().GetName().Name.ToUpper().Equals("REPGALRENIX")) { ErrorException = new Exception("O parâmetro [TipoIdentificacao] não deve mais ser utilizado!"); return false; }
+                if (Parametro == Defines.GET_ID_TYPE && Assembly.GetExecutingAssembly().GetName().Name.ToUpper().Equals("REPGALRENIX")) { ErrorException = new Exception("O parâmetro [TipoIdentificacao] não deve mais ser utilizado!"); return false; }
 
 
                 Dados = new byte[1];
@@ -1251,7 +1251,7 @@ namespace RepGalrenix
                         break;
                     case eParamSetConfig.Reiniciar:
                         // Restarting sends only the parameter code 9, with no value.
-                        Dados = new byte[] { 9 };
+                        Dados = new byte[] { Defines.SEND_REBOOT };
                         break;
                     case eParamSetConfig.TipoIdentificacao:
                         // Setting TipoIdentificacao is allowed only when the assembly is named
@@ -1475,7 +1475,7 @@ namespace RepGalrenix
                 pis = 0; Int64.TryParse(_funcoes.TirarCaracteresEstranhos(PIS), out pis); if (pis == 0) { throw new Exception("O campo 'PIS' não pode ser 0 (zero)!"); }
                 // An empty template is rejected before anything is sent.
                 if (Biometria.Length == 0) { throw new Exception("O campo 'Biometria' não pode estar em branco!"); }
-                if (Biometria.Length > 512) { throw new Exception("O campo 'Biometria' não pode ser maior do que 512 bytes!"); }
+                if (Biometria.Length > Defines.TAM_TEMPLATE_BIO) { throw new Exception("O campo 'Biometria' não pode ser maior do que 512 bytes!"); }
 
 
                 bytes2 = new byte[1];
@@ -1484,7 +1484,7 @@ namespace RepGalrenix
                 // shorter template leaves the remaining bytes zero, which is why longer templates
                 // are rejected above.
                 bytes = new byte[519];
-                bytes[0] = 54;
+                bytes[0] = Defines.SEND_BIO_EMPREGADO;
                 Array.Copy(bytes2, 0, bytes, 1, 6);
                 Array.Copy(Biometria, 0, bytes, 7, Biometria.Length);
 
@@ -1519,7 +1519,7 @@ namespace RepGalrenix
                 Int64.TryParse(_funcoes.TirarCaracteresEstranhos(PIS), out pis); if (pis == 0) { throw new Exception("O campo 'PIS' não pode ser 0 (zero)!"); }
                 _funcoes.ConverterInt64ParaBCD(pis, ref bytes, 12);
                 byte[] bytesToSend = new byte[8];
-                bytesToSend[0] = 154;
+                bytesToSend[0] = Defines.GET_BIO_EMPREGADO;
                 Array.Copy(bytes, 0, bytesToSend, 1, 6);
                 bytesToSend[7] = index;
 
@@ -1532,7 +1532,7 @@ namespace RepGalrenix
                     // ValorBytes starts at the status byte, because only the command byte was
                     // stripped. Status 0 means a template came back. Status 254, which is let
                     // through for command 154, ends the loop.
-                    if (retorno[0] == 0)
+                    if (retorno[0] == Defines.RET_OK)
                     {
                         // The template is everything after the status byte, so its length follows
                         // the reply and is not fixed.
@@ -1545,7 +1545,7 @@ namespace RepGalrenix
                         // exactly 10 slots per employee, so this cap must not go higher.
                         if (index == 10) { break; }
                     }
-                } while (retorno[0] == 0);
+                } while (retorno[0] == Defines.RET_OK);
 
                 // Quantidade is the number of templates collected. It is 0 when the first reply is
                 // not status 0.
@@ -1693,26 +1693,26 @@ namespace RepGalrenix
             byte StatusByte = Pacote[1];
             switch (StatusByte)
             {
-                case 0: return true;//SUCCESS
-                case 255: ErrorException = new Exception("A senha informada não confere com a senha do REP."); break;
-                case 2: ErrorException = new Exception("O REP está com uma data inválida."); break;
-                case 1: ErrorException = new Exception("A Memória de Registro de Ponto (MRP) está cheia."); break;
-                case 251: ErrorException = new Exception("O empregado já atingiu o limite de biometrias por pessoa."); break;
-                case 253: ErrorException = new Exception("O empregado informado não existe no REP."); break;
-                case 250: ErrorException = new Exception("A biometria informada já existe no REP."); break;
-                case 252: ErrorException = new Exception("O REP atingiu a capacidade máxima de biometrias."); break;
+                case Defines.RET_OK: return true;//SUCCESS
+                case Defines.RET_SENHA_INVALIDA: ErrorException = new Exception("A senha informada não confere com a senha do REP."); break;
+                case Defines.RET_DATA_INVALIDA: ErrorException = new Exception("O REP está com uma data inválida."); break;
+                case Defines.RET_MRP_CHEIA: ErrorException = new Exception("A Memória de Registro de Ponto (MRP) está cheia."); break;
+                case Defines.RET_BIO_EMPREGADO_CHEIO: ErrorException = new Exception("O empregado já atingiu o limite de biometrias por pessoa."); break;
+                case Defines.RET_BIO_EMPREGADO_NAO_LOCALIZADO: ErrorException = new Exception("O empregado informado não existe no REP."); break;
+                case Defines.RET_BIO_JA_EXISTE: ErrorException = new Exception("A biometria informada já existe no REP."); break;
+                case Defines.RET_BIO_MODULO_CHEIO: ErrorException = new Exception("O REP atingiu a capacidade máxima de biometrias."); break;
                 // The meaning of 254 depends on the command. For commands 153 and 154 it is not an
                 // error and the reply is passed on.
-                case 254:
+                case Defines.RET_NAO_OK:
                     switch (Pacote[0])
                     {
-                        case 51: ErrorException = new Exception("Os dados do Empregador são inválidos."); break;
-                        case 52: ErrorException = new Exception("A Memória de Trabalho (MT) está cheia ou os dados do Empregado são inválidos."); break;
-                        case 153: case 154: return true;
+                        case Defines.SEND_ALT_EMPREGADOR: ErrorException = new Exception("Os dados do Empregador são inválidos."); break;
+                        case Defines.SEND_ALT_EMPREGADO: ErrorException = new Exception("A Memória de Trabalho (MT) está cheia ou os dados do Empregado são inválidos."); break;
+                        case Defines.GET_EMPREGADO_PELO_CRACHA: case Defines.GET_BIO_EMPREGADO: return true;
                         default: ErrorException = new Exception("A Memória de Trabalho (MT) está cheia."); break;
                     }
                     break;
-                case 3: ErrorException = new Exception(string.Format("Comando não implementado. Comando={0}", Pacote[0])); break;
+                case Defines.RET_CMD_NAO_IMPLEMENTADO: ErrorException = new Exception(string.Format("Comando não implementado. Comando={0}", Pacote[0])); break;
                 default: ErrorException = new Exception(string.Format("Erro desconhecido. Código={0}", StatusByte)); break;
             }
             return false;

@@ -46,10 +46,10 @@ namespace RepGalrenix
             {
                 StringBuilder trailer = new StringBuilder();
                 trailer.Append("999999999");
-                trailer.Append(_qtdTipo[2].ToString().PadLeft(9, '0'));
-                trailer.Append(_qtdTipo[3].ToString().PadLeft(9, '0'));
-                trailer.Append(_qtdTipo[4].ToString().PadLeft(9, '0'));
-                trailer.Append(_qtdTipo[5].ToString().PadLeft(9, '0'));
+                trailer.Append(_qtdTipo[Defines.TIPO_ALT_EMPREGADOR].ToString().PadLeft(9, '0'));
+                trailer.Append(_qtdTipo[Defines.TIPO_MARCACAO_PONTO].ToString().PadLeft(9, '0'));
+                trailer.Append(_qtdTipo[Defines.TIPO_AJUSTE_DATA_HORA].ToString().PadLeft(9, '0'));
+                trailer.Append(_qtdTipo[Defines.TIPO_ALT_EMPREGADO].ToString().PadLeft(9, '0'));
                 trailer.Append("9");
                 return (trailer.ToString());
             }
@@ -157,7 +157,7 @@ namespace RepGalrenix
                         _lista.Append(_separadorCampo);
                         _lista.Append(Registro.Substring(228, 4).Trim());
                         break;
-                    case 2:
+                    case Defines.TIPO_ALT_EMPREGADOR:
                         _lista.Append(Registro.Substring(0, 9).Trim());
                         _lista.Append(_separadorCampo);
                         _lista.Append(Registro.Substring(9, 1).Trim());
@@ -176,7 +176,7 @@ namespace RepGalrenix
                         _lista.Append(_separadorCampo);
                         _lista.Append(Registro.Substring(199, 100).Trim());
                         break;
-                    case 3:
+                    case Defines.TIPO_MARCACAO_PONTO:
                         _lista.Append(Registro.Substring(0, 9).Trim());
                         _lista.Append(_separadorCampo);
                         _lista.Append(Registro.Substring(9, 1).Trim());
@@ -187,7 +187,7 @@ namespace RepGalrenix
                         _lista.Append(_separadorCampo);
                         _lista.Append(Registro.Substring(22, 12).Trim());
                         break;
-                    case 4:
+                    case Defines.TIPO_AJUSTE_DATA_HORA:
                         _lista.Append(Registro.Substring(0, 9).Trim());
                         _lista.Append(_separadorCampo);
                         _lista.Append(Registro.Substring(9, 1).Trim());
@@ -200,7 +200,7 @@ namespace RepGalrenix
                         _lista.Append(_separadorCampo);
                         _lista.Append(Registro.Substring(30, 4).Trim());
                         break;
-                    case 5:
+                    case Defines.TIPO_ALT_EMPREGADO:
                         _lista.Append(Registro.Substring(0, 9).Trim());
                         _lista.Append(_separadorCampo);
                         _lista.Append(Registro.Substring(9, 1).Trim());
@@ -313,7 +313,7 @@ namespace RepGalrenix
                         linha["campo10"] = Registro.Substring(220, 8).Trim();
                         linha["campo11"] = Registro.Substring(228, 4).Trim();
                         break;
-                    case 2:
+                    case Defines.TIPO_ALT_EMPREGADOR:
                         linha["campo01"] = Registro.Substring(0, 9).Trim();
                         linha["campo02"] = Registro.Substring(9, 1).Trim();
                         linha["campo03"] = Registro.Substring(10, 8).Trim();
@@ -324,14 +324,14 @@ namespace RepGalrenix
                         linha["campo08"] = Registro.Substring(49, 150).Trim();
                         linha["campo09"] = Registro.Substring(199, 100).Trim();
                         break;
-                    case 3:
+                    case Defines.TIPO_MARCACAO_PONTO:
                         linha["campo01"] = Registro.Substring(0, 9).Trim();
                         linha["campo02"] = Registro.Substring(9, 1).Trim();
                         linha["campo03"] = Registro.Substring(10, 8).Trim();
                         linha["campo04"] = Registro.Substring(18, 4).Trim();
                         linha["campo05"] = Registro.Substring(22, 12).Trim();
                         break;
-                    case 4:
+                    case Defines.TIPO_AJUSTE_DATA_HORA:
                         linha["campo01"] = Registro.Substring(0, 9).Trim();
                         linha["campo02"] = Registro.Substring(9, 1).Trim();
                         linha["campo03"] = Registro.Substring(10, 8).Trim();
@@ -339,7 +339,7 @@ namespace RepGalrenix
                         linha["campo05"] = Registro.Substring(22, 8).Trim();
                         linha["campo06"] = Registro.Substring(30, 4).Trim();
                         break;
-                    case 5:
+                    case Defines.TIPO_ALT_EMPREGADO:
                         linha["campo01"] = Registro.Substring(0, 9).Trim();
                         linha["campo02"] = Registro.Substring(9, 1).Trim();
                         linha["campo03"] = Registro.Substring(10, 8).Trim();
