@@ -697,36 +697,36 @@ namespace RepGalrenix
                 bytes[12] = FinalDia;
 
 
-                string choice = "";
-                byte emergy = 0;
+                string Registro = "";
+                byte TipoRegistro = 0;
 
                 do
                 {
-                    choice = "";
-                    if (EnviarDadosSYNC(IP, Porta, Senha, bytes, ref choice, eSentidoDados.LerAFD) == false)
+                    Registro = "";
+                    if (EnviarDadosSYNC(IP, Porta, Senha, bytes, ref Registro, eSentidoDados.LerAFD) == false)
                     {
                         // The output is closed on every exit, so a file or list is finished with
                         // the records read so far.
                         Instancia_AFD.Fechar(ref Tabela, ref Lista); return false;
                     }
-                    if (choice != "")
+                    if (Registro != "")
                     {
                         // Character 9 of the text from TratarRespostaLerAFD is the one-digit
                         // record type that follows the 9-digit NSR.
-                        emergy = Byte.Parse(choice.Substring(9, 1));
-                        Instancia_AFD.GravarRegistro(emergy, choice);
+                        TipoRegistro = Byte.Parse(Registro.Substring(9, 1));
+                        Instancia_AFD.GravarRegistro(TipoRegistro, Registro);
                         // The next request asks for the returned NSR plus one, so gaps in
                         // numbering are skipped without extra round trips. If the NSR cannot be
                         // parsed, NSR becomes 0 and the loop ends.
-                        Int32.TryParse(choice.Substring(0, 9), out NSR);
-                        if (NSR == 0) { choice = ""; }
+                        Int32.TryParse(Registro.Substring(0, 9), out NSR);
+                        if (NSR == 0) { Registro = ""; }
                         else
                         {
                             NSR++;
                             Array.Copy(BitConverter.GetBytes(NSR), 0, bytes, 1, 4);
                         }
                     }
-                } while (choice != "");
+                } while (Registro != "");
 
                 Instancia_AFD.Fechar(ref Tabela, ref Lista);
 
@@ -764,7 +764,7 @@ namespace RepGalrenix
                 // HHmm. For example, NSR 42, type 3 at 07/03/2021 08:05 gives
                 // "0000000423070320210805".
                 StringBuilder sb = new StringBuilder();
-                sb.Append(NSR.ToString().PadLeft(9, '0')); ;
+                sb.Append(NSR.ToString().PadLeft(9, '0'));
                 sb.Append(Tipo.ToString());
                 sb.Append(DataDia.ToString().PadLeft(2, '0'));
                 sb.Append(DataMes.ToString().PadLeft(2, '0'));
@@ -779,41 +779,41 @@ namespace RepGalrenix
                 switch (Tipo)
                 {
                     case Defines.TIPO_ALT_EMPREGADOR:
-                        byte Incrementer = Pacote[13];
-                        Int64 PIS = 0; _funcoes.ConverterBCDParaInt64(Pacote, 14, 7, ref PIS);
-                        Int64 Documento = BitConverter.ToInt64(Pacote, 21); _funcoes.ConverterBCDParaInt64(Pacote, 21, 6, ref Documento);
+                        byte TipoDocumento = Pacote[13];
+                        Int64 Documento = 0; _funcoes.ConverterBCDParaInt64(Pacote, 14, 7, ref Documento);
+                        Int64 CEI = 0; _funcoes.ConverterBCDParaInt64(Pacote, 21, 6, ref CEI);
                         string nEmpregador = _funcoes.CopiarByteArrayParaString(Pacote, 27, 150);
                         string Local = _funcoes.CopiarByteArrayParaString(Pacote, 177, 100);
-                        sb.Append(Incrementer);
-                        sb.Append(PIS.ToString().PadLeft(14, '0'));
-                        sb.Append(Documento.ToString().PadLeft(12, '0'));
+                        sb.Append(TipoDocumento);
+                        sb.Append(Documento.ToString().PadLeft(14, '0'));
+                        sb.Append(CEI.ToString().PadLeft(12, '0'));
                         sb.Append(nEmpregador.PadRight(150, ' '));
                         sb.Append(Local.PadRight(100, ' '));
                         break;
                     case Defines.TIPO_MARCACAO_PONTO:
-                        long PIS2 = 0; _funcoes.ConverterBCDParaInt64(Pacote, 13, 6, ref PIS2);
-                        sb.Append(PIS2.ToString().PadLeft(12, '0'));
+                        long PIS = 0; _funcoes.ConverterBCDParaInt64(Pacote, 13, 6, ref PIS);
+                        sb.Append(PIS.ToString().PadLeft(12, '0'));
                         break;
                     case Defines.TIPO_AJUSTE_DATA_HORA:
-                        Int16 AnoBefore = BitConverter.ToInt16(Pacote, 13);
-                        byte MesBefore = Pacote[15];
-                        byte DiaBefore = Pacote[16];
-                        byte HoraBefore = Pacote[17];
-                        byte MinutoBefore = Pacote[18];
-                        sb.Append(DiaBefore.ToString().PadLeft(2, '0'));
-                        sb.Append(MesBefore.ToString().PadLeft(2, '0'));
-                        sb.Append(AnoBefore.ToString().PadLeft(4, '0'));
-                        sb.Append(HoraBefore.ToString().PadLeft(2, '0'));
-                        sb.Append(MinutoBefore.ToString().PadLeft(2, '0'));
+                        Int16 AnoAnterior = BitConverter.ToInt16(Pacote, 13);
+                        byte MesAnterior = Pacote[15];
+                        byte DiaAnterior = Pacote[16];
+                        byte HoraAnterior = Pacote[17];
+                        byte MinutoAnterior = Pacote[18];
+                        sb.Append(DiaAnterior.ToString().PadLeft(2, '0'));
+                        sb.Append(MesAnterior.ToString().PadLeft(2, '0'));
+                        sb.Append(AnoAnterior.ToString().PadLeft(4, '0'));
+                        sb.Append(HoraAnterior.ToString().PadLeft(2, '0'));
+                        sb.Append(MinutoAnterior.ToString().PadLeft(2, '0'));
                         break;
                     case Defines.TIPO_ALT_EMPREGADO:
-                        char separator = (char)Pacote[13];
-                        long newValue = 0;
-                        _funcoes.ConverterBCDParaInt64(Pacote, 14, 6, ref newValue);
-                        string text = _funcoes.CopiarByteArrayParaString(Pacote, 20, 52);
-                        sb.Append(separator);
-                        sb.Append(newValue.ToString().PadLeft(12, '0'));
-                        sb.Append(text.PadRight(52, ' '));
+                        char Operacao = (char)Pacote[13];
+                        long PISEmpregado = 0;
+                        _funcoes.ConverterBCDParaInt64(Pacote, 14, 6, ref PISEmpregado);
+                        string Nome = _funcoes.CopiarByteArrayParaString(Pacote, 20, 52);
+                        sb.Append(Operacao);
+                        sb.Append(PISEmpregado.ToString().PadLeft(12, '0'));
+                        sb.Append(Nome.PadRight(52, ' '));
                         break;
                     // An unknown type returns false, which makes LerAFD stop and return false.
                     default:
@@ -849,27 +849,25 @@ namespace RepGalrenix
                 Array.Copy(BitConverter.GetBytes(NSR), 0, bytes, 1, 4);
 
 
-                string choice = "";
+                string Registro = "";
 
                 do
                 {
-                    choice = "";
-                    if (EnviarDadosSYNC(IP, Porta, Senha, bytes, ref choice, eSentidoDados.LerEmpregados) == false)
+                    Registro = "";
+                    if (EnviarDadosSYNC(IP, Porta, Senha, bytes, ref Registro, eSentidoDados.LerEmpregados) == false)
                     {
                         Instancia_CadEmpregados.Fechar(ref Tabela, ref Lista); return false;
                     }
-                    if (choice != "")
+                    if (Registro != "")
                     {
                         // The first 6 characters are the NSR, and character 6 is the ';' after it,
                         // so the output gets only the fields from the PIS onward.
-                        string substr = choice.Substring(0, 6);
-                        string substr2 = choice.Substring(7);
-                        Instancia_CadEmpregados.GravarRegistro(substr2);
-                        Int32.TryParse(substr, out NSR);
-                        if (NSR == 0) { choice = ""; }
+                        Instancia_CadEmpregados.GravarRegistro(Registro.Substring(7));
+                        Int32.TryParse(Registro.Substring(0, 6), out NSR);
+                        if (NSR == 0) { Registro = ""; }
                         else { Array.Copy(BitConverter.GetBytes(NSR), 0, bytes, 1, 4); }
                     }
-                } while (choice != "");
+                } while (Registro != "");
 
                 Instancia_CadEmpregados.Fechar(ref Tabela, ref Lista);
 
@@ -941,8 +939,8 @@ namespace RepGalrenix
             // The caller's interval and attempt count are copied here before this method overrides
             // them, and both exit paths put them back, so a failed bulk read leaves the public
             // timeout properties as they were.
-            int TimeoutNumeroTentativas = TimeoutIntervalo;
-            int TimeoutQtdTentativas = this.TimeoutQtdTentativas;
+            int TimeoutIntervaloAnterior = TimeoutIntervalo;
+            int TimeoutQtdTentativasAnterior = this.TimeoutQtdTentativas;
             cConfiguracoes Instancia_Configuracoes = null;
             try
             {
@@ -952,7 +950,6 @@ namespace RepGalrenix
                 Instancia_Configuracoes.Abrir(AdicionarCabecalho);
 
                 string Valor = "";
-                cFuncoes Funcoes = new cFuncoes();
 
                 // The first request gets 8 attempts of 1000 ms, up to about 8 s in total, so a
                 // slow or busy device still answers once. If it never answers, nothing has been
@@ -975,10 +972,10 @@ namespace RepGalrenix
                     // code 105 when the assembly is named REPGALRENIX, and that refusal would
                     // otherwise end every bulk read with an error entry.
                     if ((eParamGetConfig)p != eParamGetConfig.TipoIdentificacao)
-                    { if (LerConfiguracao(IP, Porta, Senha, (eParamGetConfig)p, ref Valor)) { Instancia_Configuracoes.GravarRegistro(string.Format("{0};{1}", ((eParamGetConfig)p).ToString(), Funcoes.TirarEspacos(Valor))); } }
+                    { if (LerConfiguracao(IP, Porta, Senha, (eParamGetConfig)p, ref Valor)) { Instancia_Configuracoes.GravarRegistro(string.Format("{0};{1}", ((eParamGetConfig)p).ToString(), _funcoes.TirarEspacos(Valor))); } }
                 }
-                TimeoutIntervalo = TimeoutNumeroTentativas;
-                this.TimeoutQtdTentativas = TimeoutQtdTentativas;
+                TimeoutIntervalo = TimeoutIntervaloAnterior;
+                this.TimeoutQtdTentativas = TimeoutQtdTentativasAnterior;
 
 
                 Instancia_Configuracoes.Fechar(ref Tabela, ref Lista);
@@ -991,8 +988,8 @@ namespace RepGalrenix
                 ErrorException = e;
                 _log.Adicionar(ErrorException.Message);
                 if (Instancia_Configuracoes != null) { Instancia_Configuracoes.Fechar(ref Tabela, ref Lista); }
-                TimeoutIntervalo = TimeoutNumeroTentativas;
-                this.TimeoutQtdTentativas = TimeoutQtdTentativas;
+                TimeoutIntervalo = TimeoutIntervaloAnterior;
+                this.TimeoutQtdTentativas = TimeoutQtdTentativasAnterior;
                 return false;
             }
         }
@@ -1150,9 +1147,9 @@ namespace RepGalrenix
             {
                 StringBuilder sb = new StringBuilder();
                 sb.Append(Dados[2].ToString());
-                long PIS = 0; long Documento = 0;
-                _funcoes.ConverterBCDParaInt64(Dados, 3, 7, ref PIS); sb.Append(PIS.ToString().PadLeft(14, '0'));
-                _funcoes.ConverterBCDParaInt64(Dados, 10, 6, ref Documento); sb.Append(Documento.ToString().PadLeft(12, '0'));
+                long Documento = 0; long CEI = 0;
+                _funcoes.ConverterBCDParaInt64(Dados, 3, 7, ref Documento); sb.Append(Documento.ToString().PadLeft(14, '0'));
+                _funcoes.ConverterBCDParaInt64(Dados, 10, 6, ref CEI); sb.Append(CEI.ToString().PadLeft(12, '0'));
                 StringBuilder sbName = new StringBuilder();
                 for (int i = 16; i < 166; i++) { if (Dados[i] == 0) { break; } sbName.Append((char)Dados[i]); } sb.Append(sbName.ToString().PadRight(150, ' '));
                 sb.Append(BitConverter.ToUInt16(Dados, 166).ToString().PadLeft(5, '0'));
@@ -1582,8 +1579,8 @@ namespace RepGalrenix
                 if (LerEmpregados(IP, Porta, Senha, ref dtEmpregados) == false) { return false; }
 
 
-                byte[][] abByte;
-                int IterationQuantity;
+                byte[][] BiometriasEmpregado;
+                int QuantidadeEmpregado;
                 string PIS = "";
 
 
@@ -1592,17 +1589,17 @@ namespace RepGalrenix
                 Quantidade = 0;
                 foreach (DataRow Linha in dtEmpregados.Rows)
                 {
-                    IterationQuantity = 0;
-                    abByte = new byte[10][];
+                    QuantidadeEmpregado = 0;
+                    BiometriasEmpregado = new byte[10][];
                     PIS = Linha["PIS"].ToString();
-                    LerBiometriasEmpregado(IP, Porta, Senha, PIS, ref IterationQuantity, ref abByte);
+                    LerBiometriasEmpregado(IP, Porta, Senha, PIS, ref QuantidadeEmpregado, ref BiometriasEmpregado);
 
 
-                    // Only the first IterationQuantity slots are written. Slots left unfilled stay
+                    // Only the first QuantidadeEmpregado slots are written. Slots left unfilled stay
                     // null.
-                    for (byte i = 0; i < IterationQuantity; i++)
-                    { Instancia_Biometrias.GravarRegistro(PIS, abByte[i]); }
-                    Quantidade += IterationQuantity;
+                    for (byte i = 0; i < QuantidadeEmpregado; i++)
+                    { Instancia_Biometrias.GravarRegistro(PIS, BiometriasEmpregado[i]); }
+                    Quantidade += QuantidadeEmpregado;
                 }
 
 
@@ -1634,11 +1631,11 @@ namespace RepGalrenix
                 // The address is parsed and rebuilt as a dotted IPv4 string before use. An IPv6
                 // address or a host name is refused.
                 string IP_STRING = ""; if (IPv4Valido(IP, ref IP_STRING) == false) { return false; }
-                byte StatusByte = 0; byte[] RetornoCompleto = new byte[1];
+                byte Transacao = 0; byte[] RetornoCompleto = new byte[1];
                 // The socket layer uses the same timeout interval and attempt count for every
                 // call, so temporary changes to these properties (as in LerConfiguracoes) apply to
                 // each send in between.
-                if (_sock.EmpacotarEnviarDados(IP_STRING, Porta, Dados, Senha, ref StatusByte, ref RetornoCompleto, TimeoutIntervalo, TimeoutQtdTentativas) == false) { return false; }
+                if (_sock.EmpacotarEnviarDados(IP_STRING, Porta, Dados, Senha, ref Transacao, ref RetornoCompleto, TimeoutIntervalo, TimeoutQtdTentativas) == false) { return false; }
 
 
                 if (TratarRespostaDeStatus(RetornoCompleto) == true)
@@ -1671,8 +1668,8 @@ namespace RepGalrenix
         {
             try
             {
-                byte[] Array = new byte[1];
-                return EnviarDadosSYNC(IP, Porta, Senha, Dados, ref Valor, ref Array, Sentido);
+                byte[] ValorBytes = new byte[1];
+                return EnviarDadosSYNC(IP, Porta, Senha, Dados, ref Valor, ref ValorBytes, Sentido);
             }
             catch (Exception e) { ErrorException = e; _log.Adicionar(ErrorException.Message); return false; }
         }
@@ -1681,7 +1678,7 @@ namespace RepGalrenix
         {
             try
             {
-                string TemporaryString = ""; return EnviarDadosSYNC(IP, Porta, Senha, Dados, ref TemporaryString, ref Valor, Sentido);
+                string ValorString = ""; return EnviarDadosSYNC(IP, Porta, Senha, Dados, ref ValorString, ref Valor, Sentido);
             }
             catch (Exception e) { ErrorException = e; _log.Adicionar(ErrorException.Message); return false; }
         }

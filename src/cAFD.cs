@@ -102,7 +102,7 @@ namespace RepGalrenix
             try
             {
                 this._lista = new StringBuilder();
-                this._separadorCampo = this._separadorCampo = ";";
+                this._separadorCampo = ";";
                 this._separadorRegistro = "|";
                 if (SeparadorCampo != "")
                 {
