@@ -1300,8 +1300,8 @@ namespace RepGalrenix
                 // password scrambled with that byte goes in positions 2 to 5, so the same password
                 // is sent differently from one call to the next.
                 Dados[1] = new cFuncoes().ByteRandomico(DateTime.Now.Millisecond);
-                uint ui = new cFuncoes().EmbaralharSenha(InValor, Dados[1]);
-                Array.Copy(BitConverter.GetBytes(ui), 0, Dados, 2, 4);
+                uint SenhaEmbaralhada = new cFuncoes().EmbaralharSenha(InValor, Dados[1]);
+                Array.Copy(BitConverter.GetBytes(SenhaEmbaralhada), 0, Dados, 2, 4);
 
                 return true;
             }

@@ -33,7 +33,7 @@ namespace	RepGalrenix {
 		public	override	bool	Fechar(ref DataTable Tabela, ref string Lista) {
 			try {
 				// The trailer is written as type 9 and counted, so it must come before Close.
-				GravarRegistro((byte)9, MontarTrailer());
+				GravarRegistro(9, MontarTrailer());
 				_arquivo.Close();
 				return	true;
 				}
