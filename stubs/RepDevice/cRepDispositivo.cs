@@ -48,7 +48,11 @@ namespace RepGalrenix
         public cRepDispositivo(int Porta, int Senha)
         {
             _senha = Senha;
-            _udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, Porta));
+            // Mono makes every socket share its port by default; a client socket of the library could then
+            // take this port by chance and receive its own request. The stand-in keeps its port to itself.
+            _udp = new UdpClient(AddressFamily.InterNetwork);
+            _udp.ExclusiveAddressUse = true;
+            _udp.Client.Bind(new IPEndPoint(IPAddress.Loopback, Porta));
             this.Porta = ((IPEndPoint)_udp.Client.LocalEndPoint).Port;
 
             _configuracoes[Defines.GET_IP] = IPAddress.Loopback.GetAddressBytes();
