@@ -169,7 +169,6 @@ namespace RepGalrenix
 
                             if (TentativasCon >= Repeticoes)  //desiste
                             {
-                                Conexao.Close();
                                 throw new Exception(string.Format("Ocorreu timeout de comunicação com {0}:{1}", IP, Porta.ToString()));
                             }
                             break;  //tenta enviar o pacote novamente
