@@ -1299,8 +1299,8 @@ namespace RepGalrenix
                 // A random byte drawn from the current millisecond goes in position 1. The
                 // password scrambled with that byte goes in positions 2 to 5, so the same password
                 // is sent differently from one call to the next.
-                Dados[1] = new cFuncoes().ByteRandomico(DateTime.Now.Millisecond);
-                uint SenhaEmbaralhada = new cFuncoes().EmbaralharSenha(InValor, Dados[1]);
+                Dados[1] = _funcoes.ByteRandomico(DateTime.Now.Millisecond);
+                uint SenhaEmbaralhada = _funcoes.EmbaralharSenha(InValor, Dados[1]);
                 Array.Copy(BitConverter.GetBytes(SenhaEmbaralhada), 0, Dados, 2, 4);
 
                 return true;
