@@ -3,7 +3,6 @@ using System.Data;
 using System.Reflection;
 using System.Text;
 using System.Runtime.InteropServices;
-using RepGalrenix;
 
 namespace RepGalrenix
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using System.Data;
-using System.Windows.Forms;
 using System.IO;
 
 namespace	RepGalrenix {
